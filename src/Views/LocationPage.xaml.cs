@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps;
-using TyckTill.Hotfix;
 
 namespace TyckTill.Views
 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 using Microsoft.Maui.Devices;
-using TyckTill.Extensions;
 using TyckTill.ViewModels;
 
 namespace TyckTill.Views;

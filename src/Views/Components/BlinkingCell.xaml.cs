@@ -1,4 +1,3 @@
-using TyckTill.Utils;
 
 namespace TyckTill.Views.Components;
 

@@ -1,0 +1,6 @@
+namespace TyckTill.Models;
+
+public class HelpText
+{
+    public string Value { get; set; }
+}

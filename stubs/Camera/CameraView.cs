@@ -1,0 +1,61 @@
+// Stand-in for Camera.MAUI: a camera is a device, and this machine has none. The view lists no cameras,
+// starting and stopping do nothing, and no barcode is ever detected.
+using System.Collections.ObjectModel;
+using Camera.MAUI.ZXing;
+using Camera.MAUI.ZXingHelper;
+
+namespace Camera.MAUI
+{
+    public class CameraInfo
+    {
+        public string Name { get; set; }
+    }
+
+    public enum BarcodeFormat { QR_CODE }
+
+    public class BarcodeResult
+    {
+        public string Text { get; set; }
+    }
+
+    public class BarcodeDecodeOptions
+    {
+        public bool AutoRotate { get; set; }
+        public IList<BarcodeFormat> PossibleFormats { get; } = new List<BarcodeFormat>();
+        public bool ReadMultipleCodes { get; set; }
+        public bool TryHarder { get; set; }
+        public bool TryInverted { get; set; }
+    }
+
+    public class CameraView : View
+    {
+        public CameraInfo Camera { get; set; }
+        public ObservableCollection<CameraInfo> Cameras { get; } = new();
+        public bool BarCodeDetectionEnabled { get; set; }
+        public ZXingBarcodeDecoder BarCodeDecoder { get; set; }
+        public BarcodeDecodeOptions BarCodeOptions { get; set; }
+        public int BarCodeDetectionFrameRate { get; set; }
+        public int BarCodeDetectionMaxThreads { get; set; }
+        public bool ControlBarcodeResultDuplicate { get; set; }
+
+        public event EventHandler<BarcodeEventArgs> BarcodeDetected;
+
+        public Task StartCameraAsync() => Task.CompletedTask;
+        public Task StopCameraAsync() => Task.CompletedTask;
+    }
+}
+
+namespace Camera.MAUI.ZXing
+{
+    public class ZXingBarcodeDecoder
+    {
+    }
+}
+
+namespace Camera.MAUI.ZXingHelper
+{
+    public class BarcodeEventArgs : EventArgs
+    {
+        public BarcodeResult[] Result { get; init; }
+    }
+}
