@@ -76,8 +76,9 @@ namespace TyckTill.ViewModels
         private static IEnumerable<Grouping<string, CitizenWord>> GroupAndSort(IEnumerable<CitizenWord> words)
         {
             // Groups by the upper-cased first letter, so "bil" and "Buss" share group "B"; a null
-            // title goes under "_", while an empty title would throw in Substring.
-            return words.GroupBy(x => x.Title?.Substring(0, 1).ToUpper() ?? "_", (k, v) => new Grouping<string, CitizenWord>(k, v));
+            // title goes under "_", while an empty title would throw in Substring. The groups and the
+            // topics in each are in alphabetical order.
+            return words.OrderBy(x => x.Title).GroupBy(x => x.Title?.Substring(0, 1).ToUpper() ?? "_", (k, v) => new Grouping<string, CitizenWord>(k, v)).OrderBy(g => g.Key);
         }
 
         private Category _category;

@@ -108,9 +108,9 @@ public class PhotoPageViewModel : BaseViewModel
 
             if (photosPaths != null)
             {
-                // Only photos added in this session are deleted on cancel; those in the snapshot
-                // are kept.
-                var photosToRemove = Photos.Where(p => !photosPaths.Contains(p.ImagePath)).ToList();
+                // Only photos added in this session are deleted on cancel, also those already
+                // removed from the list; those in the snapshot are kept.
+                var photosToRemove = Photos.Concat(_photosToDelete).Where(p => !photosPaths.Contains(p.ImagePath)).ToList();
                 _photoService.Delete(photosToRemove);
                 photosToRemove.ForEach(p => Photos.Remove(p));
             }
@@ -127,7 +127,7 @@ public class PhotoPageViewModel : BaseViewModel
     private void RemovePhoto()
     {
         // Guards against an empty list and a position beyond the end.
-        if (Photos.Count < ModelPosition || Photos.Count == 0) return;
+        if (Photos.Count <= ModelPosition || Photos.Count == 0) return;
 
         var photo = Photos[ModelPosition];
         var currentPosition = ModelPosition;
