@@ -9,6 +9,9 @@ MeapServer.Build(args).Run();
 
 public static class MeapServer
 {
+    /// <summary>The issues of the server last built: those of the data file, then those sent to it.</summary>
+    public static List<JsonObject> Issues { get; private set; }
+
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
@@ -16,7 +19,7 @@ public static class MeapServer
         builder.Services.ConfigureHttpJsonOptions(options => options.SerializerOptions.PropertyNamingPolicy = null);
         var dataFile = builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "meap-data.json");
         var data = JsonNode.Parse(File.ReadAllText(dataFile))!;
-        var issues = data["Issues"]!.AsArray().Select(i => i!.AsObject()).ToList();
+        var issues = Issues = data["Issues"]!.AsArray().Select(i => i!.DeepClone().AsObject()).ToList();
         var nextId = 1001 + issues.Count;
 
         var app = builder.Build();

@@ -87,6 +87,13 @@ public class Phone
         return Settle();
     }
 
+    /// <summary>Runs code of the app's on the UI thread, as a platform event would, and returns what it printed, then the shown page.</summary>
+    public string Command(Action action)
+    {
+        _uiThread.Run(action);
+        return Settle();
+    }
+
     private string Settle()
     {
         var deadline = DateTime.UtcNow + SettleTimeout;
