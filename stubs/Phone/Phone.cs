@@ -20,7 +20,7 @@ namespace PhoneStandIn;
 public class Phone
 {
     private static readonly TimeSpan SettleTimeout = TimeSpan.FromSeconds(20);
-    private static UiThread _uiThread;
+    private readonly UiThread _uiThread;
 
     private readonly StringWriter _log = new();
     private readonly TextWriter _output;
@@ -31,16 +31,8 @@ public class Phone
     public Phone(string deviceFolder, string galleryFolder)
     {
         _output = TextWriter.Synchronized(_log);
-        // MAUI keeps one dispatcher provider for the process; the UI thread is made once and serves each start.
-        if (_uiThread == null)
-        {
-            _uiThread = new UiThread(_output);
-            DispatcherProvider.SetCurrent(_uiThread);
-        }
-        else
-        {
-            _uiThread.Output = _output;
-        }
+        _uiThread = new UiThread(_output);
+        DispatcherProvider.SetCurrent(_uiThread);
 
         Device.Install(deviceFolder, galleryFolder, _output);
     }
@@ -231,15 +223,14 @@ public class Phone
 
     private bool Type(string argument)
     {
-        var parts = argument.Split(" = ", 2);
-        if (parts.Length < 2)
-            return false;
-        var input = Visible(CurrentPage).Select(v => v.Element).OfType<InputView>().FirstOrDefault(i => i.Placeholder == parts[0].Trim());
+        // "type PLACEHOLDER = TEXT"; "type PLACEHOLDER =" empties the field.
+        var parts = Regex.Match(argument, "^(.+?) =(?: (.*))?$");
+        var input = Visible(CurrentPage).Select(v => v.Element).OfType<InputView>().FirstOrDefault(i => parts.Success && i.Placeholder == parts.Groups[1].Value);
         if (input == null)
             return false;
 
         ((IView)input).IsFocused = true;
-        input.Text = parts[1];
+        input.Text = parts.Groups[2].Value;
         ((IView)input).IsFocused = false;
         return true;
     }

@@ -12,6 +12,7 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
     private readonly BlockingCollection<Action> _queue = new();
     private readonly Thread _thread;
+    private readonly TextWriter _output;
     private int _running;
     private int _asyncVoidMethods;
     private int _delayed;
@@ -19,7 +20,7 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 
     public UiThread(TextWriter output)
     {
-        Output = output;
+        _output = output;
         DiagnosticListener.AllListeners.Subscribe(this);
         _thread = new Thread(Loop) { IsBackground = true, Name = "UI" };
         _thread.Start();
@@ -37,8 +38,8 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
             catch (Exception exception)
             {
                 var inner = exception is AggregateException { InnerException: not null } aggregate ? aggregate.InnerException : exception;
-                Output.WriteLine($"error: {inner.GetType().Name}: {inner.Message}");
-                if (Environment.GetEnvironmentVariable("PHONE_TRACE") != null) Output.WriteLine(inner);
+                _output.WriteLine($"error: {inner.GetType().Name}: {inner.Message}");
+                if (Environment.GetEnvironmentVariable("PHONE_TRACE") != null) _output.WriteLine(inner);
             }
             finally
             {
@@ -46,9 +47,6 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
             }
         }
     }
-
-    /// <summary>Where an exception that reaches the UI thread is printed.</summary>
-    public TextWriter Output { get; set; }
 
     public void Run(Action work)
     {
