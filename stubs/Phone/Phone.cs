@@ -99,7 +99,7 @@ public class Phone
         }
 
         var screen = new StringBuilder();
-        _uiThread.Send(_ => { try { Print(screen); } catch (Exception e) { screen.AppendLine(e.ToString()); } }, null);
+        _uiThread.Send(_ => Print(screen), null);
         lock (_log)
         {
             var text = _log + screen.ToString();

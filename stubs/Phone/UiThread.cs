@@ -39,7 +39,6 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
             {
                 var inner = exception is AggregateException { InnerException: not null } aggregate ? aggregate.InnerException : exception;
                 _output.WriteLine($"error: {inner.GetType().Name}: {inner.Message}");
-                if (Environment.GetEnvironmentVariable("PHONE_TRACE") != null) _output.WriteLine(inner);
             }
             finally
             {

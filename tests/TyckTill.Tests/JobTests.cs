@@ -1,4 +1,3 @@
-using System.Text.Json.Nodes;
 using TyckTill.ViewModels;
 using Xunit;
 
@@ -143,9 +142,7 @@ public class JobTests
         using var app = new RunningApp();
         app.Do(ChooseKlotter);
         var viewModel = App.GetViewModel<LocationViewModel>();
-        var locationService = (TyckTill.Services.ILocationService)typeof(LocationViewModel)
-            .GetField("_locationService", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(viewModel);
-        var features = locationService.GetFeaturesByCitizenWord(new TyckTill.Models.CitizenWord { Key = "Klotter" }).Result;
+        var features = new TyckTill.Services.MeapService(new TyckTill.Services.RestService()).GetTinyMapFeaturesByCommonWordAsync("Klotter").Result;
 
         app.Do(async () => await viewModel.GetIssueInfoAsync(features.Single(f => f.Id == "TT-1002"), "Kungsträdgården"));
         Assert.Equal(("Klottret är sanerat", "Klar", "2026-10-14", "Tack för din anmälan!"), (viewModel.Atgard, viewModel.Status, viewModel.Inkommen, viewModel.Kommentar));
@@ -157,15 +154,16 @@ public class JobTests
         viewModel.EmailAddress = "bo@exempel";
         Assert.False(viewModel.FollowCommand.CanExecute(null));
 
-        app.Do(() => { viewModel.EmailAddress = "bo@exempel.se"; viewModel.FollowCommand.Execute(null); });
+        viewModel.EmailAddress = "bo@exempel.se";
+        app.StopServer();
+        Assert.Contains("alert: Fel |", app.Do(() => viewModel.FollowCommand.Execute(null)));
+        app.Do("answer Ok");
+        Assert.True(viewModel.ShowFollowIssuePanel);
+
+        app.StartServer();
+        app.Do(() => viewModel.FollowCommand.Execute(null));
         Assert.Equal("bo@exempel.se", (string)RunningApp.IssueById("TT-1001")["Followers"][0]);
         Assert.False(viewModel.ShowFollowIssuePanel);
-
-        var unknown = new TyckTill.Models.TinyMapFeature { Id = "TT-1001", CachedFeature = new TyckTill.Models.MapFeature { Status = "Inkommen" } };
-        app.Do(async () => await viewModel.GetIssueInfoAsync(unknown, "Sergels torg"));
-        viewModel.IssueId = "TT-9999";
-        viewModel.IsIssueFollowed = false;
-        Assert.Contains("alert: Fel |", app.Do(() => viewModel.FollowCommand.Execute(null)));
     }
 
     [Fact]

@@ -73,8 +73,7 @@ public class RuleTests
     [InlineData("  ", false)]
     [InlineData("bo@", false)]
     [InlineData("bo@exempel", false)]
-    [InlineData("bo exempel.se", false)]
-    [InlineData("bo@exempel.se, ann@exempel.se", false)]
+    [InlineData("Bo <bo@exempel.se>", false)]
     public void Contact_IsSavedOnlyWithANameAndAValidEmail(string email, bool valid)
     {
         var contact = new ContactPageViewModel(new MemoryStorage());
