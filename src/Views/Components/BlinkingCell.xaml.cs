@@ -1,4 +1,3 @@
-
 namespace TyckTill.Views.Components;
 
 public partial class BlinkingCell : ContentView
