@@ -8,7 +8,6 @@ namespace Camera.MAUI
 {
     public class CameraInfo
     {
-        public string Name { get; set; }
     }
 
     public enum BarcodeFormat { QR_CODE }

@@ -15,13 +15,10 @@ namespace Microsoft.Maui.Controls.Maps
         public PinType Type { get; set; }
 
         public event EventHandler<PinClickedEventArgs> MarkerClicked;
-
-        public void SendMarkerClick() => MarkerClicked?.Invoke(this, new PinClickedEventArgs());
     }
 
     public class PinClickedEventArgs : EventArgs
     {
-        public bool HideInfoWindow { get; set; }
     }
 
     public class MapClickedEventArgs : EventArgs
@@ -33,15 +30,19 @@ namespace Microsoft.Maui.Controls.Maps
 
     public class Map : View
     {
-        public Map(MapSpan region) => VisibleRegion = region;
+        /// <summary>The shown region is a renderer's business: there is none here.</summary>
+        public Map(MapSpan region)
+        {
+        }
 
         public IList<Pin> Pins { get; } = new List<Pin>();
         public bool IsShowingUser { get; set; }
-        public MapSpan VisibleRegion { get; private set; }
 
         public event EventHandler<MapClickedEventArgs> MapClicked;
 
-        public void MoveToRegion(MapSpan region) => VisibleRegion = region;
+        public void MoveToRegion(MapSpan region)
+        {
+        }
 
         /// <summary>The one way in for a click on the map, as a platform's map handler would report it.</summary>
         public void SendMapClicked(Location location) => MapClicked?.Invoke(this, new MapClickedEventArgs(location));
@@ -52,15 +53,8 @@ namespace Microsoft.Maui.Maps
 {
     public class MapSpan
     {
-        public MapSpan(Location center, double latitudeDegrees, double longitudeDegrees)
-        {
-            Center = center;
-            LatitudeDegrees = latitudeDegrees;
-            LongitudeDegrees = longitudeDegrees;
-        }
+        public MapSpan(Location center, double latitudeDegrees, double longitudeDegrees) => Center = center;
 
         public Location Center { get; }
-        public double LatitudeDegrees { get; }
-        public double LongitudeDegrees { get; }
     }
 }

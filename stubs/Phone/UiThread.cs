@@ -57,8 +57,6 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     public bool IsIdle(bool waiting) =>
         _running == 0 && _delayed == 0 && _httpRequests == 0 && (waiting || _asyncVoidMethods == 0);
 
-    public void Stop() => _queue.CompleteAdding();
-
     // SynchronizationContext
     public override void Post(SendOrPostCallback callback, object state) => Run(() => callback(state));
 
