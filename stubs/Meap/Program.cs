@@ -113,7 +113,7 @@ public static class MeapServer
             {
                 ["PhotoId"] = (string)attachment["PhotoId"],
                 ["FileName"] = (string)attachment["FileName"],
-                ["Size"] = Convert.FromBase64String((string)attachment["ImageData"]).Length,
+                ["ImageData"] = (string)attachment["ImageData"],
             });
             return Results.Ok(new { IssueId = (string)issue["Id"], Message = "Bilden är sparad", ScopeListName = (string)attachment["ScopeListName"], Status = "ok" });
         });

@@ -251,6 +251,8 @@ public class JobTests
             ((string)issue["Category"], (string)issue["CommonWord"], (string)issue["Description"], (string)issue["IssueAddress"],
              (string)issue["CitizenName"], (string)issue["EmailAddress"], (string)issue["PhoneNumber"]));
         Assert.Equal(2, issue["Attachments"].AsArray().Count);
+        using (var picture = SkiaSharp.SKBitmap.Decode(Convert.FromBase64String((string)issue["Attachments"][0]["ImageData"])))
+            Assert.Equal((1600, 1200), (picture.Width, picture.Height));
 
         var next = app.Do("tap Avsluta", "tap Tyck till", "tap Välj typ av synpunkt", "tap Fråga", "tap Återkoppling önskas");
         Assert.Contains("row: Ange kontaktuppgifter | Kontaktuppgifter angivna *", next);
