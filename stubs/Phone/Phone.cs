@@ -100,7 +100,7 @@ public class Phone
 
         var screen = new StringBuilder();
         _uiThread.Send(_ => Print(screen), null);
-        lock (_log)
+        lock (_output)
         {
             var text = _log + screen.ToString();
             _log.GetStringBuilder().Clear();
