@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps;
 
 namespace TyckTill.CustomControls;

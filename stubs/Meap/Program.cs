@@ -2,7 +2,6 @@
 // calls, answering from meap-data.json and from what it is sent (kept in memory while it runs).
 // Start: dotnet run --project stubs/Meap -- --urls http://localhost:5080 [--data other-data.json]
 using System.Globalization;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 MeapServer.Build(args).Run();
