@@ -1,5 +1,5 @@
-// Stand-in for Camera.MAUI: a camera is a device, and this machine has none. The view lists no cameras,
-// starting and stopping do nothing, and no barcode is ever detected.
+// Stand-in for Camera.MAUI: a camera is a device, and this machine has none. The view lists one camera,
+// starting and stopping do nothing, and a code is detected only when the phone stand-in shows it one.
 using System.Collections.ObjectModel;
 using Camera.MAUI.ZXing;
 using Camera.MAUI.ZXingHelper;
@@ -29,7 +29,7 @@ namespace Camera.MAUI
     public class CameraView : View
     {
         public CameraInfo Camera { get; set; }
-        public ObservableCollection<CameraInfo> Cameras { get; } = new();
+        public ObservableCollection<CameraInfo> Cameras { get; } = new() { new CameraInfo() };
         public bool BarCodeDetectionEnabled { get; set; }
         public ZXingBarcodeDecoder BarCodeDecoder { get; set; }
         public BarcodeDecodeOptions BarCodeOptions { get; set; }
@@ -41,6 +41,15 @@ namespace Camera.MAUI
 
         public Task StartCameraAsync() => Task.CompletedTask;
         public Task StopCameraAsync() => Task.CompletedTask;
+
+        /// <summary>The one way in for a code the camera sees, as its decoder reports it: only while detection is on.</summary>
+        public bool SendBarcodeDetected(string text)
+        {
+            if (!BarCodeDetectionEnabled)
+                return false;
+            BarcodeDetected?.Invoke(this, new BarcodeEventArgs { Result = new[] { new BarcodeResult { Text = text } } });
+            return true;
+        }
     }
 }
 

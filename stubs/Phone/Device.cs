@@ -1,11 +1,13 @@
 // Phone stand-in: the device services that the portable MAUI build leaves out, handed to MAUI through the
-// internal setters that a platform uses.
+// internal setters that a platform uses; the permissions, which have no setter, are granted through Lib.Harmony.
 using System.Reflection;
+using HarmonyLib;
 using Microsoft.Maui.Accessibility;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
@@ -14,7 +16,7 @@ namespace PhoneStandIn;
 
 public class Device
 {
-    public static void Install(string deviceFolder, string galleryFolder, TextWriter output)
+    public static void Install(string deviceFolder, string galleryFolder, Location position, TextWriter output)
     {
         Directory.CreateDirectory(deviceFolder);
         SetInternal(typeof(Preferences), "SetDefault", new FilePreferences(Path.Combine(deviceFolder, "preferences.json")));
@@ -24,11 +26,49 @@ public class Device
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
         SetInternal(typeof(SemanticScreenReader), "SetDefault", new PrintingScreenReader(output));
         SetInternal(typeof(MediaPicker), "SetDefault", new GalleryPicker(galleryFolder));
+        SetInternal(typeof(Geolocation), "SetDefault", new FixedPosition(position));
+        GrantPermissions();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedFontSizes());
     }
 
     private static void SetInternal(Type type, string setter, object implementation) =>
         type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, new[] { implementation });
+
+    /// <summary>Each permission that the app checks or asks for answers Granted, as for a user who allows the app.</summary>
+    private static void GrantPermissions()
+    {
+        var harmony = new Harmony("PhoneStandIn.Permissions");
+        if (Harmony.HasAnyPatches(harmony.Id))
+            return;
+        var granted = new HarmonyMethod(typeof(Device), nameof(Granted));
+        foreach (var method in new[] { "CheckStatusAsync", "RequestAsync" })
+            harmony.Patch(AccessTools.Method(typeof(Permissions.BasePlatformPermission), method), prefix: granted);
+    }
+
+    private static bool Granted(ref Task<PermissionStatus> __result)
+    {
+        __result = Task.FromResult(PermissionStatus.Granted);
+        return false;
+    }
+}
+
+/// <summary>The device's position as the --position option gives it; without it, none, as with location off.</summary>
+class FixedPosition : IGeolocation
+{
+    private readonly Location _position;
+
+    public FixedPosition(Location position) => _position = position;
+
+    public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult(_position);
+
+    public bool IsEnabled => _position != null;
+    public bool IsListeningForeground => false;
+    public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged;
+    public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed;
+
+    public Task<Location> GetLastKnownLocationAsync() => throw new NotSupportedException();
+    public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => throw new NotSupportedException();
+    public void StopListeningForeground() => throw new NotSupportedException();
 }
 
 /// <summary>Preferences kept as one JSON file, so stored values outlive a restart.</summary>

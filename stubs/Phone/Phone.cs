@@ -13,6 +13,7 @@ using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
+using TyckTill.CustomControls;
 using Map = Microsoft.Maui.Controls.Maps.Map;
 
 namespace PhoneStandIn;
@@ -28,13 +29,13 @@ public class Phone
     private IServiceProvider _services;
     private Window _window;
 
-    public Phone(string deviceFolder, string galleryFolder)
+    public Phone(string deviceFolder, string galleryFolder, Location position = null)
     {
         _output = TextWriter.Synchronized(_log);
         _uiThread = new UiThread(_output);
         DispatcherProvider.SetCurrent(_uiThread);
 
-        Device.Install(deviceFolder, galleryFolder, _output);
+        Device.Install(deviceFolder, galleryFolder, position, _output);
     }
 
     /// <summary>Starts the app as a platform does, and returns the first screen.</summary>
@@ -55,7 +56,7 @@ public class Phone
 
     /// <summary>
     /// Runs one command and returns what the app printed meanwhile, then the shown page. Commands: tap TEXT,
-    /// type PLACEHOLDER = TEXT, back, answer BUTTON, tapmap LAT LNG, screen.
+    /// type PLACEHOLDER = TEXT, back, answer BUTTON, tapmap LAT LNG, tappin LAT LNG, scan TEXT, screen.
     /// </summary>
     public string Command(string line)
     {
@@ -70,6 +71,8 @@ public class Phone
                 "back" => Back(),
                 "answer" => Answer(argument),
                 "tapmap" => TapMap(argument),
+                "tappin" => TapPin(argument),
+                "scan" => Scan(argument),
                 "screen" => true,
                 _ => false,
             };
@@ -260,13 +263,41 @@ public class Phone
 
     private bool TapMap(string argument)
     {
-        var numbers = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var location = ParseLocation(argument);
         var map = Visible(CurrentPage).Select(v => v.Element).OfType<Map>().FirstOrDefault();
-        if (map == null || numbers.Length != 2)
+        if (map == null || location == null)
             return false;
 
-        map.SendMapClicked(new Location(double.Parse(numbers[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(numbers[1], System.Globalization.CultureInfo.InvariantCulture)));
+        map.SendMapClicked(location);
         return true;
+    }
+
+    /// <summary>Taps the shown pin at LAT LNG as the Android map handler reports a marker click: through CustomMap.AwaitableMarkerClick.</summary>
+    private bool TapPin(string argument)
+    {
+        var location = ParseLocation(argument);
+        var map = Visible(CurrentPage).Select(v => v.Element).OfType<CustomMap>().FirstOrDefault();
+        var pin = map?.Pins.OfType<CustomPin>().FirstOrDefault(p => location != null &&
+            Math.Abs(p.Location.Latitude - location.Latitude) < 0.00005 && Math.Abs(p.Location.Longitude - location.Longitude) < 0.00005);
+        if (pin == null || map.AwaitableMarkerClick == null)
+            return false;
+
+        async void Click() => await map.AwaitableMarkerClick(map, new MarkerClickEventArgs(pin));
+        Click();
+        return true;
+    }
+
+    private bool Scan(string text) =>
+        Descendants(CurrentPage).OfType<Camera.MAUI.CameraView>().Any(camera => camera.SendBarcodeDetected(text));
+
+    /// <summary>"LAT LNG" or "LAT,LNG", or null.</summary>
+    public static Location ParseLocation(string text)
+    {
+        var numbers = text.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+        var culture = System.Globalization.CultureInfo.InvariantCulture;
+        return numbers.Length == 2 && double.TryParse(numbers[0], culture, out var latitude) && double.TryParse(numbers[1], culture, out var longitude)
+            ? new Location(latitude, longitude)
+            : null;
     }
 
     // -- Screen ----------------------------------------------------------------------------------------------
