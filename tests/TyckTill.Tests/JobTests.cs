@@ -1,4 +1,4 @@
-using TyckTill.ViewModels;
+using Microsoft.Maui.Devices.Sensors;
 using Xunit;
 
 namespace TyckTill.Tests;
@@ -117,14 +117,23 @@ public class JobTests
     }
 
     [Fact]
-    public void Place_FromSearchOrMap_IsSavedOnTheForm_OnlyInsideTheCity()
+    public void Place_FromSearchMapOrOwnPosition_IsSavedOnTheForm_OnlyInsideTheCity()
     {
-        using var app = new RunningApp();
+        using (var located = new RunningApp(position: new Location(59.3258, 18.0736)))
+        {
+            located.Do(ChooseKlotter);
+            var here = located.Do("tap Välj plats", "tap UserLocation");
+            Assert.Contains("Din synpunkt (59.3258, 18.0736)", here);
+            Assert.Contains("entry \"Sök adress\": Slottsbacken 1", here);
+            Assert.Contains("row: Välj plats | Slottsbacken 1 *", located.Do("tap Spara"));
+        }
 
+        using var app = new RunningApp();
         app.Do(ChooseKlotter);
-        var suggestions = app.Do("tap Välj plats", "type Sök adress = Kun");
+        Assert.Contains("button: UserLocation [disabled]", app.Do("tap Välj plats"));
+        var suggestions = app.Do("type Sök adress = Kun");
         Assert.Contains("item: Kungsgatan 10 | Adress, Stockholm\nitem: Kungsträdgården | Plats, Stockholm\nitem: Kungens kurva | Plats, Huddinge\n", suggestions);
-        Assert.Contains("map: Din synpunkt (59.3358, 18.0707)", app.Do("tap Kungsgatan 10"));
+        Assert.Contains("; Din synpunkt (59.3358, 18.0707)\n", app.Do("tap Kungsgatan 10"));
 
         var outside = app.Do("tapmap 59.36 18.0");
         Assert.Contains("alert: Annan kommun |", outside);
@@ -137,33 +146,31 @@ public class JobTests
     }
 
     [Fact]
-    public void ExistingIssue_ShowsItsInfo_AndCanBeFollowedByEmail()
+    public void ExistingIssue_ShowsItsInfoOnAPinTap_AndCanBeFollowedByEmail()
     {
         using var app = new RunningApp();
         app.Do(ChooseKlotter);
-        var viewModel = App.GetViewModel<LocationViewModel>();
-        var features = new TyckTill.Services.MeapService(new TyckTill.Services.RestService()).GetTinyMapFeaturesByCommonWordAsync("Klotter").Result;
+        var map = app.Do("tap Välj plats");
+        Assert.DoesNotContain("error:", map);
+        Assert.Contains("map: Inkommen (59.333, 18.0655); Klar (59.3311, 18.0705)\n", map);
 
-        app.Do(async () => await viewModel.GetIssueInfoAsync(features.Single(f => f.Id == "TT-1002"), "Kungsträdgården"));
-        Assert.Equal(("Klottret är sanerat", "Klar", "2026-10-14", "Tack för din anmälan!"), (viewModel.Atgard, viewModel.Status, viewModel.Inkommen, viewModel.Kommentar));
-        Assert.False(viewModel.ShowFollowIssuePanel);
+        var done = app.Do("tappin 59.3311 18.0705");
+        Assert.Contains("label: Klottret är sanerat\nlabel: Status: Klar\nlabel: Anmäld: 2026-10-14\nlabel: Kommentar: Tack för din anmälan!\nimage: ", done);
 
-        app.Do(async () => await viewModel.GetIssueInfoAsync(features.Single(f => f.Id == "TT-1001"), "Sergels torg"));
-        Assert.Equal(("Klotter", "Inkommen"), (viewModel.Atgard, viewModel.Status));
-        Assert.True(viewModel.ShowFollowIssuePanel);
-        viewModel.EmailAddress = "bo@exempel";
-        Assert.False(viewModel.FollowCommand.CanExecute(null));
+        Assert.Contains("label: Klotter\nlabel: Status: Inkommen\nlabel: Anmäld: 2026-11-02\n", app.Do("tappin 59.333 18.0655"));
+        Assert.Contains("entry \"E-post\": eva@\nbutton: Skicka [disabled]", app.Do("type E-post = eva@"));
 
-        viewModel.EmailAddress = "bo@exempel.se";
         app.StopServer();
-        Assert.Contains("alert: Fel |", app.Do(() => viewModel.FollowCommand.Execute(null)));
-        app.Do("answer Ok");
-        Assert.True(viewModel.ShowFollowIssuePanel);
+        Assert.Contains("alert: Fel |", app.Do("type E-post = eva@ek.se", "tap Skicka"));
+        Assert.Contains("entry \"E-post\": eva@ek.se\nbutton: Skicka\n", app.Do("answer Ok"));
 
         app.StartServer();
-        app.Do(() => viewModel.FollowCommand.Execute(null));
-        Assert.Equal("bo@exempel.se", (string)RunningApp.IssueById("TT-1001")["Followers"][0]);
-        Assert.False(viewModel.ShowFollowIssuePanel);
+        var followed = app.Do("tap Skicka");
+        Assert.Contains("label: Du har markerat denna felanmälan som viktig", followed);
+        Assert.DoesNotContain("E-post", followed);
+        Assert.Equal("eva@ek.se", (string)RunningApp.IssueById("TT-1001")["Followers"][0]);
+
+        Assert.DoesNotContain("Status:", app.Do("tapmap 59.3327 18.065"));
     }
 
     [Fact]
@@ -182,12 +189,13 @@ public class JobTests
     }
 
     [Fact]
-    public void QrCode_WithoutCameraPermission_Alerts()
+    public void QrCode_IsReadIntoTheDescription_WithoutItsScheme_OnANewLine()
     {
         using var app = new RunningApp();
         app.Do(ChooseKlotter);
 
-        Assert.Contains("alert: Behörighet |", app.Do("tap Ange beskrivning", "tap QrCode"));
+        Assert.Contains("entry \"Skriv här...\": talnetro.se/vagn/4711\n", app.Do("tap Ange beskrivning", "tap QrCode", "scan https://talnetro.se/vagn/4711"));
+        Assert.Contains("entry \"Skriv här...\": Vagn i ån\nVAGN-22\nbutton: Spara\n", app.Do("type Skriv här... = Vagn i ån", "tap QrCode", "scan VAGN-22"));
     }
 
     [Fact]

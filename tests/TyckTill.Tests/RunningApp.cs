@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Maui.Devices.Sensors;
 using PhoneStandIn;
 using Xunit;
 
@@ -10,14 +11,14 @@ namespace TyckTill.Tests;
 
 /// <summary>
 /// The MEAP server replacement on the app's endpoint, started in this process, and the app started from
-/// MauiProgram on the phone stand-in, with a device folder of its own.
+/// MauiProgram on the phone stand-in, with a device folder of its own and, where given, the device's position.
 /// </summary>
 public sealed class RunningApp : IDisposable
 {
     private WebApplication _server;
     private readonly string _dataFile;
 
-    public RunningApp(Action<JsonNode> changeData = null, bool startPhone = true)
+    public RunningApp(Action<JsonNode> changeData = null, bool startPhone = true, Location position = null)
     {
         Device = Directory.CreateTempSubdirectory("tycktill-").FullName;
         if (changeData != null)
@@ -31,7 +32,7 @@ public sealed class RunningApp : IDisposable
         StartServer();
         if (startPhone)
         {
-            Phone = new Phone(Path.Combine(Device, "phone"), Path.Combine(AppContext.BaseDirectory, "gallery"));
+            Phone = new Phone(Path.Combine(Device, "phone"), Path.Combine(AppContext.BaseDirectory, "gallery"), position);
             Screen = Phone.Start();
         }
     }
