@@ -53,9 +53,9 @@ public class LoginViewModel : BaseViewModel
         _localStorage.Clear();
         _localStorage.ClearFiles();
 
-        // Blocks the constructor until settings arrive; running on the thread pool avoids
-        // deadlocking on the UI context.
-        Task.Run(GetSettings).Wait();
+        // Not awaited: the page is shown at once and follows the settings when they arrive; until
+        // then, or when they can't be had, access is allowed and no message is shown.
+        GetSettings();
 
         LoginCommand = new Command(OnLoginClicked, () => !IsBusy);
     }

@@ -24,6 +24,12 @@ public class JobTests
             Assert.Contains("button: Tyck till [disabled]", app.Screen);
             Assert.DoesNotContain("Under julhelgen", app.Screen);
         }
+
+        using (var app = new RunningApp(startServer: false))
+        {
+            Assert.DoesNotContain("error:", app.Screen);
+            Assert.Contains("button: Tyck till\n", app.Screen);
+        }
     }
 
     [Fact]

@@ -10,15 +10,15 @@ using Xunit;
 namespace TyckTill.Tests;
 
 /// <summary>
-/// The MEAP server replacement on the app's endpoint, started in this process, and the app started from
-/// MauiProgram on the phone stand-in, with a device folder of its own and, where given, the device's position.
+/// The MEAP server replacement on the app's endpoint, started in this process unless asked not to, and the app
+/// started from MauiProgram on the phone stand-in, with a device folder of its own and, where given, the device's position.
 /// </summary>
 public sealed class RunningApp : IDisposable
 {
     private WebApplication _server;
     private readonly string _dataFile;
 
-    public RunningApp(Action<JsonNode> changeData = null, bool startPhone = true, Location position = null)
+    public RunningApp(Action<JsonNode> changeData = null, bool startPhone = true, Location position = null, bool startServer = true)
     {
         Device = Directory.CreateTempSubdirectory("tycktill-").FullName;
         if (changeData != null)
@@ -29,7 +29,8 @@ public sealed class RunningApp : IDisposable
             File.WriteAllText(_dataFile, data.ToJsonString());
         }
 
-        StartServer();
+        if (startServer)
+            StartServer();
         if (startPhone)
         {
             Phone = new Phone(Path.Combine(Device, "phone"), Path.Combine(AppContext.BaseDirectory, "gallery"), position);
