@@ -179,6 +179,11 @@ public class LocationViewModel : BaseViewModel
         get => _selectedPlaceSuggestion;
         set
         {
+            // The list sets its selection to null when it drops it, for example after its items are
+            // replaced; there is no place to show then.
+            if (value == null)
+                return;
+
             // Must be cleared before Query is set, otherwise assigning the chosen name would start
             // a new suggestion search.
             IsSearchFocused = false; // Hide suggestions
@@ -412,6 +417,9 @@ public class LocationViewModel : BaseViewModel
     private async void GetMapSpan(PlaceSuggestion place)
     {
         CaseLocation = await _locationService.GetLocation(place);
+        // A place that can't be looked up, or a failed request, gives no location to show.
+        if (CaseLocation == null)
+            return;
 
         Region = new MapSpan(new Location(CaseLocation.Lat, CaseLocation.Lng), 0.003, 0.003);
         OnMapRefresh(true);
@@ -431,9 +439,21 @@ public class LocationViewModel : BaseViewModel
         else
         {
             IsBusy = true;
-            var suggestions = await _locationService.GetPlaceSuggestionsAsync(newValue);
-            PlaceSuggestions = new ObservableCollection<PlaceSuggestion>(suggestions);
-            IsBusy = false;
+            try
+            {
+                var suggestions = await _locationService.GetPlaceSuggestionsAsync(newValue);
+                // A reply to an earlier text, which may arrive after a later one, is dropped.
+                if (_query == newValue)
+                    PlaceSuggestions = new ObservableCollection<PlaceSuggestion>(suggestions);
+            }
+            catch (Exception)
+            {
+                // A failed search leaves the list as it was.
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 
@@ -478,7 +498,20 @@ public class LocationViewModel : BaseViewModel
 
     private async void MoveToUserLocation()
     {
-        Location currentLocation = await Geolocation.GetLocationAsync();
+        Location currentLocation = null;
+        try
+        {
+            // As in Initialize, no position or a failed lookup marks location unavailable.
+            currentLocation = await Geolocation.GetLocationAsync();
+            IsLocationAvailable = currentLocation != null;
+        }
+        catch (Exception)
+        {
+            IsLocationAvailable = false;
+        }
+
+        if (currentLocation == null)
+            return;
 
         var position = new Location(currentLocation.Latitude, currentLocation.Longitude);
         Region = new MapSpan(position, 0.003, 0.003);

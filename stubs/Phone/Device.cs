@@ -26,10 +26,14 @@ public class Device
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
         SetInternal(typeof(SemanticScreenReader), "SetDefault", new PrintingScreenReader(output));
         SetInternal(typeof(MediaPicker), "SetDefault", new GalleryPicker(galleryFolder));
-        SetInternal(typeof(Geolocation), "SetDefault", new FixedPosition(position));
+        SetPosition(position);
         GrantPermissions();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedFontSizes());
     }
+
+    /// <summary>The device's own position from now on; null, as with location turned off.</summary>
+    public static void SetPosition(Location position) =>
+        SetInternal(typeof(Geolocation), "SetDefault", new FixedPosition(position));
 
     private static void SetInternal(Type type, string setter, object implementation) =>
         type.GetMethod(setter, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, new[] { implementation });

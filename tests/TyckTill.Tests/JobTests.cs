@@ -131,6 +131,10 @@ public class JobTests
             var here = located.Do("tap Välj plats", "tap UserLocation");
             Assert.Contains("Din synpunkt (59.3258, 18.0736)", here);
             Assert.Contains("entry \"Sök adress\": Slottsbacken 1", here);
+            PhoneStandIn.Device.SetPosition(null);
+            var lost = located.Do("tap UserLocation");
+            Assert.DoesNotContain("error:", lost);
+            Assert.Contains("button: UserLocation [disabled]", lost);
             Assert.Contains("row: Välj plats | Slottsbacken 1 *", located.Do("tap Spara"));
         }
 
@@ -139,7 +143,13 @@ public class JobTests
         Assert.Contains("button: UserLocation [disabled]", app.Do("tap Välj plats"));
         var suggestions = app.Do("type Sök adress = Kun");
         Assert.Contains("item: Kungsgatan 10 | Adress, Stockholm\nitem: Kungsträdgården | Plats, Stockholm\nitem: Kungens kurva | Plats, Huddinge\n", suggestions);
-        Assert.Contains("; Din synpunkt (59.3358, 18.0707)\n", app.Do("tap Kungsgatan 10"));
+        app.StopServer();
+        Assert.DoesNotContain("error:", app.Do("type Sök adress = Kung"));
+        var notFound = app.Do("tap Kungsgatan 10");
+        Assert.DoesNotContain("error:", notFound);
+        Assert.Contains("button: Spara [disabled]", notFound);
+        app.StartServer();
+        Assert.Contains("; Din synpunkt (59.3358, 18.0707)\n", app.Do("type Sök adress = Kun", "tap Kungsgatan 10"));
 
         var outside = app.Do("tapmap 59.36 18.0");
         Assert.Contains("alert: Annan kommun |", outside);
