@@ -22,9 +22,10 @@ public partial class DescriptionPage : ContentPage
 
         _viewModel = App.GetViewModel<DescriptionPageViewModel>();
         BindingContext = _viewModel;
-        // The editor height is a fraction of the display height: one fifth on Android and one
-        // eighth elsewhere.
-        MyEditor.HeightRequest = DeviceInfo.Platform == DevicePlatform.Android ? DeviceDisplay.MainDisplayInfo.Height / 5 : DeviceDisplay.MainDisplayInfo.Height / 8;
+        // The editor height is a fraction of the display height, in device-independent units: one
+        // fifth on Android and one eighth elsewhere.
+        var displayHeight = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
+        MyEditor.HeightRequest = DeviceInfo.Platform == DevicePlatform.Android ? displayHeight / 5 : displayHeight / 8;
 
         this.ApplyCustomBackButtonBehaviourBeforePageLoad();
     }

@@ -1,3 +1,5 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
 using Xunit;
 
@@ -194,8 +196,13 @@ public class JobTests
     {
         using var app = new RunningApp();
         app.Do(ChooseKlotter);
+        app.Do("tap Ange beskrivning");
+        double editorHeight = 0;
+        app.Do(() => editorHeight = Shell.Current.CurrentPage.FindByName<Editor>("MyEditor").HeightRequest);
+        var display = DeviceDisplay.MainDisplayInfo;
+        Assert.Equal(display.Height / display.Density / 5, editorHeight, 3);
 
-        Assert.Contains("row: Ange beskrivning | Klotter på väggen *", app.Do("tap Ange beskrivning", "type Skriv här... = Klotter på väggen", "tap Spara"));
+        Assert.Contains("row: Ange beskrivning | Klotter på väggen *", app.Do("type Skriv här... = Klotter på väggen", "tap Spara"));
 
         Assert.Contains("alert: Osparade förändringar |", app.Do("tap Ange beskrivning", "type Skriv här... = Nytt", "back"));
         Assert.Contains("row: Ange beskrivning | Nytt *", app.Do("answer Spara"));
