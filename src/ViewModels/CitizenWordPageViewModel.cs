@@ -67,7 +67,7 @@ namespace TyckTill.ViewModels
                 // so the full list is shown.
                 var filteredWords = string.IsNullOrWhiteSpace(value + string.Empty)
                     ? _citizenWords
-                    : _citizenWords.Where(x => x.Title.ToLower().Contains(value.ToLower()));
+                    : _citizenWords.Where(x => x.Title?.ToLower().Contains(value.ToLower()) == true);
 
                 GroupedCitizenWords = new ObservableCollection<Grouping<string, CitizenWord>>(GroupAndSort(filteredWords));
             }
@@ -75,10 +75,9 @@ namespace TyckTill.ViewModels
 
         private static IEnumerable<Grouping<string, CitizenWord>> GroupAndSort(IEnumerable<CitizenWord> words)
         {
-            // Groups by the upper-cased first letter, so "bil" and "Buss" share group "B"; a null
-            // title goes under "_", while an empty title would throw in Substring. The groups and the
-            // topics in each are in alphabetical order.
-            return words.OrderBy(x => x.Title).GroupBy(x => x.Title?.Substring(0, 1).ToUpper() ?? "_", (k, v) => new Grouping<string, CitizenWord>(k, v)).OrderBy(g => g.Key);
+            // Groups by the upper-cased first letter, so "bil" and "Buss" share group "B"; a null or
+            // empty title goes under "_". The groups and the topics in each are in alphabetical order.
+            return words.OrderBy(x => x.Title).GroupBy(x => string.IsNullOrEmpty(x.Title) ? "_" : x.Title.Substring(0, 1).ToUpper(), (k, v) => new Grouping<string, CitizenWord>(k, v)).OrderBy(g => g.Key);
         }
 
         private Category _category;

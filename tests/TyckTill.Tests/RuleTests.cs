@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using MauiTyckTillApp;
 using TyckTill.Helpers;
 using TyckTill.Models;
@@ -86,23 +87,27 @@ public class RuleTests
     }
 
     [Fact]
-    public async Task TopicSearch_FiltersCaseInsensitively_AndKeepsAlphabeticalGroups()
+    public async Task TopicSearch_FiltersCaseInsensitively_AndKeepsAlphabeticalGroups_AlsoWithNamelessTopics()
     {
-        using var server = new RunningApp(startPhone: false);
+        using var server = new RunningApp(data =>
+        {
+            foreach (var name in new[] { null, "" })
+                data["Subjects"].AsArray().Add(new JsonObject { ["Name"] = name, ["Value"] = "Namnlös", ["Category"] = "Felanmälan" });
+        }, startPhone: false);
         var storage = new MemoryStorage();
         await storage.SetValue(StorageType.Category, Felanmälan);
         var topics = new CitizenWordPageViewModel(storage, new CitizenWordService(new RestService()));
         await topics.Initialize();
 
         string Shown() => string.Join(" ", topics.GroupedCitizenWords.Select(g => g.Key + ":" + string.Join(",", g.Select(w => w.Title))));
-        Assert.Equal("K:Klotter,Kundvagn N:Nedskräpning P:Potthål T:Trasig gatlykta", Shown());
+        Assert.Equal("_:, K:Klotter,Kundvagn N:Nedskräpning P:Potthål T:Trasig gatlykta", Shown());
 
         topics.SearchTerm = "GATL";
         Assert.Equal("T:Trasig gatlykta", Shown());
         topics.SearchTerm = "xyz";
         Assert.Empty(topics.GroupedCitizenWords);
         topics.SearchTerm = null;
-        Assert.Equal(5, topics.GroupedCitizenWords.Sum(g => g.Count));
+        Assert.Equal(7, topics.GroupedCitizenWords.Sum(g => g.Count));
     }
 
     [Fact]
