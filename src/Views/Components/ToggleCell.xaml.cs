@@ -121,13 +121,13 @@ public partial class ToggleCell : ContentView
     }
 
     /// <summary>
-    /// Runs the bound Command with the Switch itself as the argument, so Command must already hold
-    /// a Command. Toggled also fires when Active changes IsToggled from code or a binding; the
-    /// switch then already agrees with Active, and the command is not run.
+    /// Runs the bound Command, if one is bound yet, with the Switch itself as the argument. Toggled
+    /// also fires when Active changes IsToggled from code or a binding; the switch then already
+    /// agrees with Active, and the command is not run.
     /// </summary>
     private void ActiveCheckbox_Toggled(object sender, ToggledEventArgs e)
     {
         if (e.Value != Active)
-            ((Command)Command).Execute(sender);
+            ((Command)Command)?.Execute(sender);
     }
 }
