@@ -255,7 +255,15 @@ namespace TyckTill.ViewModels
             OnPropertyChanged(nameof(FeedbackEnabled));
 
             //-- IMPORTANT: check if the user already has selected citizen word & map features can be extracted from this
-            var citizenWords = await _citizenWordService.GetByCategory(newCategory.Key);
+            IReadOnlyList<CitizenWord> citizenWords = new List<CitizenWord>();
+            try
+            {
+                citizenWords = await _citizenWordService.GetByCategory(newCategory.Key);
+            }
+            catch (Exception)
+            {
+                // Without the new category's topics the previous topic can't be kept.
+            }
             // Keeps the previous topic only when it also exists in the new category; otherwise
             // null is stored, which clears the topic.
             var citizenWordFromPreviousCategory = citizenWords.FirstOrDefault(x => x.Key == _citizenWord?.Key);
