@@ -32,14 +32,15 @@ namespace TyckTill.Services
         public async Task<string> GetHelpContentAsync(string pageType)
         {
             var helpText = await _httpRequestService.GetAsync<HelpText>("TyckTill/Texts/" + pageType);
-            // A null Value gives an empty string, so callers never get null text.
-            return helpText.Value ?? string.Empty;
+            // No text object or a null Value gives an empty string, so callers never get null text.
+            return helpText?.Value ?? string.Empty;
         }
 
         public async Task<IEnumerable<PlaceSuggestion>> GetPlaceSuggestionsAsync(string searchString)
         {
             // Extra underscore added as otherwise "end of path" will be missed by MVC controller in case we are searching for a specific number.
-            string searchWithUnderscoreSeparator = searchString.Trim() + "_";
+            // The text is escaped, so that a '/', '?' or '#' in it stays part of the search.
+            string searchWithUnderscoreSeparator = Uri.EscapeDataString(searchString.Trim()) + "_";
 
             var placeSuggestions = await _httpRequestService.GetAsync<List<PlaceSuggestion>>("TyckTill/Places/" + searchWithUnderscoreSeparator + "/20");
 
