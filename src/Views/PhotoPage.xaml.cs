@@ -79,6 +79,7 @@ public partial class PhotoPage : ContentPage
         }
         catch (Exception)
         {
+            await DisplayAlert("Fel", "Bilden kunde inte läggas till.", "Ok");
         }
     }
 
@@ -91,6 +92,7 @@ public partial class PhotoPage : ContentPage
         }
         catch (Exception)
         {
+            await DisplayAlert("Fel", "Bilden kunde inte läggas till.", "Ok");
         }
     }
 }
