@@ -315,8 +315,15 @@ public class LocationViewModel : BaseViewModel
     public async Task GetIssueInfoAsync(TinyMapFeature tinyMapFeature, string address)
     {
         // The fetched feature is cached on the map feature so tapping the same marker again does
-        // no network call.
-        var feature = tinyMapFeature.CachedFeature = tinyMapFeature.CachedFeature ?? await _locationService.GetMapFeature(tinyMapFeature.Id);
+        // no network call; a failed request is handled as a missing feature.
+        MapFeature feature = null;
+        try
+        {
+            feature = tinyMapFeature.CachedFeature = tinyMapFeature.CachedFeature ?? await _locationService.GetMapFeature(tinyMapFeature.Id);
+        }
+        catch (Exception)
+        {
+        }
 
         if (feature == null)
         {
@@ -460,7 +467,16 @@ public class LocationViewModel : BaseViewModel
 
     public async Task<string> GetAddressAsync(Location position)
     {
-        var nearest = await _locationService.GetNearestAddress(position.Latitude, position.Longitude);
+        GeoPlace nearest;
+        try
+        {
+            nearest = await _locationService.GetNearestAddress(position.Latitude, position.Longitude);
+        }
+        catch (Exception)
+        {
+            // Without an answer the position is neither taken nor refused as outside the city.
+            return null;
+        }
 
         // Only positions in Stockholm municipality are accepted; a null lookup result also counts
         // as outside and rejects the position.

@@ -150,6 +150,7 @@ public class JobTests
         var notFound = app.Do("tap Kungsgatan 10");
         Assert.DoesNotContain("error:", notFound);
         Assert.Contains("button: Spara [disabled]", notFound);
+        Assert.DoesNotContain("error:", app.Do("tapmap 59.3327 18.065"));
         app.StartServer();
         Assert.Contains("; Din synpunkt (59.3358, 18.0707)\n", app.Do("type Sök adress = Kun", "tap Kungsgatan 10"));
 
@@ -171,6 +172,9 @@ public class JobTests
         var map = app.Do("tap Välj plats");
         Assert.DoesNotContain("error:", map);
         Assert.Contains("map: Inkommen (59.333, 18.0655); Klar (59.3311, 18.0705)\n", map);
+        app.StopServer();
+        Assert.DoesNotContain("error:", app.Do("tappin 59.3311 18.0705"));
+        app.StartServer();
 
         var done = app.Do("tappin 59.3311 18.0705");
         Assert.Contains("label: Klottret är sanerat\nlabel: Status: Klar\nlabel: Anmäld: 2026-10-14\nlabel: Kommentar: Tack för din anmälan!\nimage: ", done);
