@@ -517,16 +517,15 @@ public class LocationViewModel : BaseViewModel
         Location currentLocation = null;
         try
         {
-            // As in Initialize, no position or a failed lookup marks location unavailable.
             currentLocation = await Geolocation.GetLocationAsync();
-            IsLocationAvailable = currentLocation != null;
         }
         catch (Exception)
         {
-            IsLocationAvailable = false;
         }
 
-        if (currentLocation == null)
+        // As in Initialize, no position or a failed lookup marks location unavailable.
+        IsLocationAvailable = currentLocation != null;
+        if (!IsLocationAvailable)
             return;
 
         var position = new Location(currentLocation.Latitude, currentLocation.Longitude);
