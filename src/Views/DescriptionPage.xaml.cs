@@ -32,13 +32,8 @@ public partial class DescriptionPage : ContentPage
 
     protected override void OnAppearing()
     {
-        if (BindingContext is BaseViewModel)
+        if (BindingContext is BaseViewModel viewModel)
         {
-            var viewModel = BindingContext as BaseViewModel;
-
-            if (viewModel == null)
-                return;
-
             viewModel.ApplyCustomBackButtonBehaviourAfterPageLoad();
         }
     }

@@ -20,9 +20,9 @@ public partial class HelpPage : ContentPage
 	protected override void OnAppearing()
 	{
 		// A binding context that is not a BaseViewModel, including null, skips this step.
-		if (this.BindingContext is BaseViewModel)
+		if (BindingContext is BaseViewModel viewModel)
 		{
-			(this.BindingContext as BaseViewModel).ApplyCustomBackButtonBehaviourAfterPageLoad();
+			viewModel.ApplyCustomBackButtonBehaviourAfterPageLoad();
 		}
 	}
 }

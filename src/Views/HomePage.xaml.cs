@@ -18,9 +18,9 @@ public partial class HomePage : ContentPage
 
     protected override void OnAppearing()
     {
-        if (BindingContext is BaseViewModel)
+        if (BindingContext is BaseViewModel viewModel)
         {
-            (BindingContext as BaseViewModel).ApplyCustomBackButtonBehaviourAfterPageLoad();
+            viewModel.ApplyCustomBackButtonBehaviourAfterPageLoad();
         }
     }
 
