@@ -63,9 +63,8 @@ namespace TyckTill.ViewModels
             {
                 _searchTerm = value;
 
-                // Concatenating with an empty string treats a null search term the same as blank,
-                // so the full list is shown.
-                var filteredWords = string.IsNullOrWhiteSpace(value + string.Empty)
+                // A null search term counts as blank, so the full list is shown.
+                var filteredWords = string.IsNullOrWhiteSpace(value)
                     ? _citizenWords
                     : _citizenWords.Where(x => x.Title?.ToLower().Contains(value.ToLower()) == true);
 

@@ -60,9 +60,7 @@ namespace TyckTill.ViewModels
                 // width and cannot be zoomed past 1.
                 initialContent = initialContent.Insert(0, @"<meta name='viewport' content='width=device-width,initial-scale=1,maximum-scale=1' />");
 
-                var htmlSource = new HtmlWebViewSource { Html = initialContent };
-
-                Content = htmlSource;
+                Content = new HtmlWebViewSource { Html = initialContent };
             }
             catch
             {

@@ -33,8 +33,8 @@ namespace TyckTill.ViewModels
         public bool DescriptionRequired => _category?.IsOrdningsstörning() == false && (_citizenWord?.Mandatory(FieldType.Description) ?? false);
         public bool PhotoRequired => _category?.IsOrdningsstörning() == false && (_citizenWord?.Mandatory(FieldType.AttachedImages) ?? false);
 
-        public string Category => _category?.Title ?? null;
-        public string CitizenWord => _citizenWord?.Title ?? null;
+        public string Category => _category?.Title;
+        public string CitizenWord => _citizenWord?.Title;
         public string Description
         {
             // Read straight from storage each time, so the setter only needs to raise a change
@@ -43,7 +43,7 @@ namespace TyckTill.ViewModels
             set => OnPropertyChanged(nameof(Description));
         }
 
-        public string Address => _address?.Name ?? null;
+        public string Address => _address?.Name;
         public string Photos
         {
             get
@@ -54,7 +54,7 @@ namespace TyckTill.ViewModels
                 // Singular text for exactly one photo, otherwise the count, such as "3 bilder
                 // tillagda".
                 return _photos.Count() <= 1
-                    ? $"1 bild tillagd"
+                    ? "1 bild tillagd"
                     : $"{_photos.Count()} bilder tillagda";
             }
         }

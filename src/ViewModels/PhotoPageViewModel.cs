@@ -28,7 +28,7 @@ public class PhotoPageViewModel : BaseViewModel
             // Blank values keep the snapshot made from local storage in the constructor.
             if(string.IsNullOrEmpty(value?.Trim())) return;
             // The value is unescaped because it arrives URL-encoded from the navigation query.
-            _initialPhotosStr = Uri.UnescapeDataString(value.Trim() ?? string.Empty);
+            _initialPhotosStr = Uri.UnescapeDataString(value.Trim());
 
 
             var photos = JsonConvert.DeserializeObject<ObservableCollection<Photo>>(_initialPhotosStr);
