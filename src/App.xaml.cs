@@ -54,9 +54,6 @@ namespace TyckTill
 			services.AddSingleton<ICitizenWordService, CitizenWordService>();
             services.AddSingleton<IPhotoService, PhotoService>();
 
-			services.AddSingleton<Interfaces.IImageUtil, MauiTyckTillApp.ImageUtil>();
-
-
 			ServiceProvider = services.BuildServiceProvider();
 		}
 
