@@ -155,7 +155,7 @@ namespace TyckTill.ViewModels
             //-- Commands ----------------------------------------------
             NavigateCommand = new Command<string>(Navigate);
             SendCommand = new Command(CreateIssue, CanCreateIssue);
-            ToogleFeedbackCommand = new Command(ToggleFeedback);
+            ToggleFeedbackCommand = new Command(ToggleFeedback);
 
             //-- Listens to property changes ---------------------------
             PropertyChanged += (_, __) => SendCommand.ChangeCanExecute();
@@ -165,7 +165,7 @@ namespace TyckTill.ViewModels
 
         public Command SendCommand { get; set; }
 
-        public Command ToogleFeedbackCommand { get; set; }
+        public Command ToggleFeedbackCommand { get; set; }
 
         private bool CanCreateIssue()
         {
