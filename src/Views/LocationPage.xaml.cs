@@ -27,7 +27,7 @@ namespace TyckTill.Views
             _viewModel.UserLocationRequest += MoveToUserLocation;
 
             // Focusing the search box hides the issue panel so suggestions are not covered by it.
-            searchBox.Focused += async (sender, eventhandler) =>
+            searchBox.Focused += async (sender, e) =>
             {
                 _viewModel.IsSearchFocused = true;
                 await HideInfoAsync();
