@@ -11,27 +11,27 @@ namespace TyckTill.Services
     /// </summary>
     public class MeapService : IMeapService
     {
-        private readonly IRestService _httpRequestService;
+        private readonly IRestService _restService;
 
         public MeapService(IRestService restService)
         {
-            _httpRequestService = restService;
+            _restService = restService;
         }
 
 
         public async Task<bool> GetIsServerAlive()
         {
-            return await _httpRequestService.GetAsync<bool>("TyckTill/IsAlive");
+            return await _restService.GetAsync<bool>("TyckTill/IsAlive");
         }
 
         public async Task<AppSettings> GetAppSettings(string appVersion)
         {
-            return await _httpRequestService.GetAsync<AppSettings>("TyckTill/AppSettings/" + appVersion);
+            return await _restService.GetAsync<AppSettings>("TyckTill/AppSettings/" + appVersion);
         }
 
         public async Task<string> GetHelpContentAsync(string pageType)
         {
-            var helpText = await _httpRequestService.GetAsync<HelpText>("TyckTill/Texts/" + pageType);
+            var helpText = await _restService.GetAsync<HelpText>("TyckTill/Texts/" + pageType);
             // No text object or a null Value gives an empty string, so callers never get null text.
             return helpText?.Value ?? string.Empty;
         }
@@ -42,7 +42,7 @@ namespace TyckTill.Services
             // The text is escaped, so that a '/', '?' or '#' in it stays part of the search.
             string searchWithUnderscoreSeparator = Uri.EscapeDataString(searchString.Trim()) + "_";
 
-            var placeSuggestions = await _httpRequestService.GetAsync<List<PlaceSuggestion>>("TyckTill/Places/" + searchWithUnderscoreSeparator + "/20");
+            var placeSuggestions = await _restService.GetAsync<List<PlaceSuggestion>>("TyckTill/Places/" + searchWithUnderscoreSeparator + "/20");
 
             // A null response becomes an empty list so callers can always enumerate the result.
             if (placeSuggestions == null)
@@ -58,7 +58,7 @@ namespace TyckTill.Services
             {
                 // Name and Type are appended to the path unescaped. Any exception becomes null, so
                 // callers cannot tell a failed request from a place that was not found.
-                geoPlace = await _httpRequestService.GetAsync<GeoPlace>("TyckTill/Places/" + placeSuggestion.Name + "/" + placeSuggestion.Type);
+                geoPlace = await _restService.GetAsync<GeoPlace>("TyckTill/Places/" + placeSuggestion.Name + "/" + placeSuggestion.Type);
             }
             catch (Exception)
             {
@@ -74,18 +74,18 @@ namespace TyckTill.Services
             // Both coordinates use the invariant culture so the decimal separator is always a dot.
             // Under a culture with a comma separator, 59.33 would otherwise become "59,33" in the
             // path.
-            return await _httpRequestService.GetAsync<GeoPlace>("TyckTill/Address/" + lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "/" + lng.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            return await _restService.GetAsync<GeoPlace>("TyckTill/Address/" + lat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "/" + lng.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public async Task<IEnumerable<TinyMapFeature>> GetTinyMapFeaturesByCommonWordAsync(string word)
         {
-            var tinyMapFeatures = await _httpRequestService.GetAsync<List<TinyMapFeature>>("TyckTill/TinyMapFeatures/" + word);
+            var tinyMapFeatures = await _restService.GetAsync<List<TinyMapFeature>>("TyckTill/TinyMapFeatures/" + word);
             return tinyMapFeatures ?? new List<TinyMapFeature>();
         }
 
         public async Task<MapFeature?> GetMapFeatureAsync(string issueNumber)
         {
-            return await _httpRequestService.GetAsync<MapFeature>("TyckTill/MapFeatures/" + issueNumber);
+            return await _restService.GetAsync<MapFeature>("TyckTill/MapFeatures/" + issueNumber);
         }
 
         public async Task<bool> FollowIssueAsync(string issueNumber, string email)
@@ -96,17 +96,17 @@ namespace TyckTill.Services
                 Email = email
             };
 
-            return await _httpRequestService.PutAsync("TyckTill/Followers", follower);
+            return await _restService.PutAsync("TyckTill/Followers", follower);
         }
 
         public async Task<ApiPostResponse> CreateIssueAsync(ApiIssue apiIssue)
         {
-            return await _httpRequestService.PostAsync("TyckTill/Issues", apiIssue);
+            return await _restService.PostAsync("TyckTill/Issues", apiIssue);
         }
 
         public async Task<ApiPostResponse> AddAttachmentAsync(ApiAttachment apiAttachment)
         {
-            return await _httpRequestService.PostAsync("TyckTill/Attachments", apiAttachment);
+            return await _restService.PostAsync("TyckTill/Attachments", apiAttachment);
         }
     }
 }
