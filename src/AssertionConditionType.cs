@@ -1,10 +1,10 @@
 namespace TyckTill
 {
+  /// <summary>
+  /// Condition kinds an assertion method can be declared to check.
+  /// </summary>
   public enum AssertionConditionType
   {
-    /// <summary>
-    /// Condition kinds an assertion method can be declared to check.
-    /// </summary>
     IS_TRUE,
     IS_FALSE,
     IS_NULL,
